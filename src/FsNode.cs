@@ -254,8 +254,8 @@ namespace YAReG {
 				// create temporary list for alphasorting, since rfstool output shows files BEFORE dirs
 				ArrayList items = new ArrayList();
 
-				while (outLines.Peek() > -1) {
-					String		line	= outLines.ReadLine();
+				String		line;
+				while ((line = outLines.ReadLine()) != null) {
 				
 					// when fsck'ing a valid file system, rfstool prints "reiserfs lock is locked", even
 					// if not using force option...

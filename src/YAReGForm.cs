@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -27,12 +28,29 @@ namespace YAReG
 			Width				= 800;
 			Height				= 500;
 
+			// the image index of a node or item is its fsType value; there is no art, so each
+			// type from PARTITION to SYSCONFIG gets a blank placeholder
+			ImageList icons		= new ImageList();
+			for (int i = (int)FsNode.fsType.PARTITION; i <= (int)FsNode.fsType.SYSCONFIG; i++) {
+				icons.Images.Add(new Bitmap(16, 16));
+			}
+
 			dirTree				= new TreeView();
 			dirTree.Dock		= DockStyle.Left;
 			dirTree.Width		= 250;
+			dirTree.ImageList	= icons;
+			dirTree.BeforeExpand	+= new TreeViewCancelEventHandler(dirTree_BeforeExpand);
+			dirTree.AfterSelect		+= new TreeViewEventHandler(dirTree_AfterSelect);
 
 			fileList			= new ListView();
 			fileList.Dock		= DockStyle.Fill;
+			fileList.View		= View.Details;
+			fileList.SmallImageList	= icons;
+			// in FsListItem's order
+			fileList.Columns.Add("Name", 200, HorizontalAlignment.Left);
+			fileList.Columns.Add("Size", 80, HorizontalAlignment.Right);
+			fileList.Columns.Add("Date", 130, HorizontalAlignment.Left);
+			fileList.Columns.Add("Attributes", 90, HorizontalAlignment.Left);
 
 			// the list is added first, so the tree is docked first and the list fills the rest
 			Controls.Add(fileList);
@@ -56,6 +74,30 @@ namespace YAReG
 			} catch(Exception e) {
 				MessageBox.Show("An exception occurred while calling rfstool to list the partitions: " + e.Message, "Error");
 			}
+		}
+
+		private void dirTree_BeforeExpand(object sender, TreeViewCancelEventArgs e) {
+			FsNode node = (FsNode)e.Node;
+			if (!node.IsPopulated) {
+				node.Populate();
+			}
+		}
+
+		// shows the selected directory's subdirectories and then its files in the list
+		private void dirTree_AfterSelect(object sender, TreeViewEventArgs e) {
+			FsNode node = (FsNode)e.Node;
+			if (!node.IsPopulated) {
+				node.Populate();
+			}
+			fileList.BeginUpdate();
+			fileList.Items.Clear();
+			foreach (FsNode dir in node.Nodes) {
+				fileList.Items.Add(new FsListItem(dir));
+			}
+			foreach (FsNode file in node.Files) {
+				fileList.Items.Add(new FsListItem(file));
+			}
+			fileList.EndUpdate();
 		}
 
 		// starts rfstool with the given arguments and its standard output redirected
