@@ -17,6 +17,7 @@ namespace YAReG
 
 		private TreeView	dirTree;
 		private ListView	fileList;
+		private DirListComparer	sorter = new DirListComparer();
 
 		[STAThread]
 		static void Main() {
@@ -51,6 +52,9 @@ namespace YAReG
 			fileList.Columns.Add("Size", 80, HorizontalAlignment.Right);
 			fileList.Columns.Add("Date", 130, HorizontalAlignment.Left);
 			fileList.Columns.Add("Attributes", 90, HorizontalAlignment.Left);
+			// starts sorted by name, ascending
+			fileList.ListViewItemSorter	= sorter;
+			fileList.ColumnClick	+= new ColumnClickEventHandler(fileList_ColumnClick);
 
 			// the list is added first, so the tree is docked first and the list fills the rest
 			Controls.Add(fileList);
@@ -98,6 +102,18 @@ namespace YAReG
 				fileList.Items.Add(new FsListItem(file));
 			}
 			fileList.EndUpdate();
+		}
+
+		// a click on the sorted column flips the order, a click on another sorts by it, ascending
+		private void fileList_ColumnClick(object sender, ColumnClickEventArgs e) {
+			if (e.Column == sorter.ColumnToSort) {
+				sorter.Order = (sorter.Order == SortOrder.Ascending) ? SortOrder.Descending : SortOrder.Ascending;
+			}
+			else {
+				sorter.ColumnToSort	= e.Column;
+				sorter.Order		= SortOrder.Ascending;
+			}
+			fileList.Sort();
 		}
 
 		// starts rfstool with the given arguments and its standard output redirected

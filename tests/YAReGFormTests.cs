@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -20,14 +21,15 @@ namespace YAReG.Tests
 		}
 
 		// makes a disk folder and points the stand-in at it: partition 1.9 holds the folders bin,
-		// etc and usr, and usr holds the folder share and three files; partition 2.1 holds data
+		// etc and usr, and usr holds the folder share and three files, which rfstool lists in the C
+		// locale order Notes.txt, libz.so, run.sh; partition 2.1 holds data
 		private static string makeDisk() {
 			string disk = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			foreach (string dir in new[] { "1.9/bin", "1.9/etc", "1.9/usr/share", "2.1" }) {
 				Directory.CreateDirectory(Path.Combine(disk, dir));
 			}
 			File.WriteAllBytes(Path.Combine(disk, "2.1/data"), new byte[5000]);
-			writeFile(Path.Combine(disk, "1.9/usr/notes.txt"), 100, Date2003);
+			writeFile(Path.Combine(disk, "1.9/usr/Notes.txt"), 100, Date2003);
 			writeFile(Path.Combine(disk, "1.9/usr/run.sh"), 1500, Date2001);
 			writeFile(Path.Combine(disk, "1.9/usr/libz.so"), 3000, Date2002);
 			Process.Start("chmod", "755 " + Path.Combine(disk, "1.9/usr/run.sh")).WaitForExit();
@@ -54,8 +56,9 @@ namespace YAReG.Tests
 			return form.Controls.OfType<ListView>().Single();
 		}
 
-		// expands partition 1.9 and selects its folder usr, as clicks do
+		// shows the window, expands partition 1.9 and selects its folder usr, as clicks do
 		private static void openUsr(YAReGForm form) {
+			form.Show();
 			TreeNode partition = treeOf(form).Nodes[0];
 			partition.Expand();
 			treeOf(form).SelectedNode = partition.Nodes.Cast<TreeNode>().Single(n => n.Text == "usr");
@@ -91,9 +94,29 @@ namespace YAReG.Tests
 				Assert.Equal("share", rows[0][0]);
 				Assert.Equal("DIRECTORY", rows[0][4]);
 				Assert.Contains(new[] { "libz.so", "3 KB", shortDate(Date2002), "-rw-r--r--", "LIBRARY" }, rows);
-				Assert.Contains(new[] { "notes.txt", "1 KB", shortDate(Date2003), "-rw-r--r--", "ANYFILE" }, rows);
+				Assert.Contains(new[] { "Notes.txt", "1 KB", shortDate(Date2003), "-rw-r--r--", "ANYFILE" }, rows);
 				Assert.Contains(new[] { "run.sh", "1 KB", shortDate(Date2001), "-rwxr-xr-x", "EXECUTABLE" }, rows);
 				Assert.Equal(4, rows.Length);
+			}
+		}
+
+		[Fact]
+		public void ClicksOnAColumnHeaderSortTheList() {
+			makeDisk();
+
+			using (YAReGForm form = new YAReGForm()) {
+				openUsr(form);
+				ListView list = listOf(form);
+				MethodInfo click = typeof(ListView).GetMethod("OnColumnClick", BindingFlags.Instance | BindingFlags.NonPublic);
+				Func<string[]> names = () => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+
+				Assert.Equal(new[] { "share", "libz.so", "Notes.txt", "run.sh" }, names());
+				click.Invoke(list, new object[] { new ColumnClickEventArgs(1) });
+				Assert.Equal(new[] { "share", "Notes.txt", "run.sh", "libz.so" }, names());
+				click.Invoke(list, new object[] { new ColumnClickEventArgs(1) });
+				Assert.Equal(new[] { "libz.so", "run.sh", "Notes.txt", "share" }, names());
+				click.Invoke(list, new object[] { new ColumnClickEventArgs(2) });
+				Assert.Equal(new[] { "share", "run.sh", "libz.so", "Notes.txt" }, names());
 			}
 		}
 
