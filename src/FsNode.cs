@@ -293,7 +293,7 @@ namespace YAReG {
 		}
 
 		// wraps a value in quotes so that it is passed to the tool as a single argument
-		private static string quoteArgument(string value) {
+		internal static string quoteArgument(string value) {
 			// Follows the Windows command line rules for backslashes: backslashes before a quote
 			// are doubled and the quote is escaped, and trailing backslashes are doubled before
 			// the closing quote. Example: a\"b becomes "a\\\"b".

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -55,6 +57,7 @@ namespace YAReG
 			// starts sorted by name, ascending
 			fileList.ListViewItemSorter	= sorter;
 			fileList.ColumnClick	+= new ColumnClickEventHandler(fileList_ColumnClick);
+			fileList.ItemDrag		+= new ItemDragEventHandler(fileList_ItemDrag);
 
 			// the list is added first, so the tree is docked first and the list fills the rest
 			Controls.Add(fileList);
@@ -114,6 +117,31 @@ namespace YAReG
 				sorter.Order		= SortOrder.Ascending;
 			}
 			fileList.Sort();
+		}
+
+		// the files live on the partition, so they are copied out before the drag offers them
+		private void fileList_ItemDrag(object sender, ItemDragEventArgs e) {
+			string[] paths = copySelectedFiles();
+			if (paths.Length > 0) {
+				fileList.DoDragDrop(new DndFiles(paths), DragDropEffects.Copy);
+			}
+		}
+
+		// copies each selected file, not directory, to the temp folder through rfstool and
+		// returns the local paths
+		internal string[] copySelectedFiles() {
+			ArrayList paths = new ArrayList();
+			foreach (FsListItem item in fileList.SelectedItems) {
+				FsNode node = item.Node;
+				if (node.NodeType == FsNode.fsType.DIRECTORY) {
+					continue;
+				}
+				string target = Path.Combine(Path.GetTempPath(), node.Name);
+				// Example: -p1.9 "/etc/fstab" "/tmp/fstab"
+				startRfstool("-p" + node.Partition.PartID + " " + FsNode.quoteArgument(node.Path + "/" + node.Name) + " " + FsNode.quoteArgument(target)).WaitForExit();
+				paths.Add(target);
+			}
+			return (string[])paths.ToArray(typeof(string));
 		}
 
 		// starts rfstool with the given arguments and its standard output redirected

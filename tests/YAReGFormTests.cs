@@ -22,7 +22,7 @@ namespace YAReG.Tests
 
 		// makes a disk folder and points the stand-in at it: partition 1.9 holds the folders bin,
 		// etc and usr, and usr holds the folder share and three files, which rfstool lists in the C
-		// locale order Notes.txt, libz.so, run.sh; partition 2.1 holds data
+		// locale order Notes.txt, libz.so, run me.sh; partition 2.1 holds data
 		private static string makeDisk() {
 			string disk = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			foreach (string dir in new[] { "1.9/bin", "1.9/etc", "1.9/usr/share", "2.1" }) {
@@ -30,9 +30,9 @@ namespace YAReG.Tests
 			}
 			File.WriteAllBytes(Path.Combine(disk, "2.1/data"), new byte[5000]);
 			writeFile(Path.Combine(disk, "1.9/usr/Notes.txt"), 100, Date2003);
-			writeFile(Path.Combine(disk, "1.9/usr/run.sh"), 1500, Date2001);
+			writeFile(Path.Combine(disk, "1.9/usr/run me.sh"), 1500, Date2001);
 			writeFile(Path.Combine(disk, "1.9/usr/libz.so"), 3000, Date2002);
-			Process.Start("chmod", "755 " + Path.Combine(disk, "1.9/usr/run.sh")).WaitForExit();
+			Process.Start("chmod", "755 \"" + Path.Combine(disk, "1.9/usr/run me.sh") + "\"").WaitForExit();
 			Environment.SetEnvironmentVariable("RFSTOOL_DISK", disk);
 			return disk;
 		}
@@ -95,7 +95,7 @@ namespace YAReG.Tests
 				Assert.Equal("DIRECTORY", rows[0][4]);
 				Assert.Contains(new[] { "libz.so", "3 KB", shortDate(Date2002), "-rw-r--r--", "LIBRARY" }, rows);
 				Assert.Contains(new[] { "Notes.txt", "1 KB", shortDate(Date2003), "-rw-r--r--", "ANYFILE" }, rows);
-				Assert.Contains(new[] { "run.sh", "1 KB", shortDate(Date2001), "-rwxr-xr-x", "EXECUTABLE" }, rows);
+				Assert.Contains(new[] { "run me.sh", "1 KB", shortDate(Date2001), "-rwxr-xr-x", "EXECUTABLE" }, rows);
 				Assert.Equal(4, rows.Length);
 			}
 		}
@@ -110,13 +110,33 @@ namespace YAReG.Tests
 				MethodInfo click = typeof(ListView).GetMethod("OnColumnClick", BindingFlags.Instance | BindingFlags.NonPublic);
 				Func<string[]> names = () => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
 
-				Assert.Equal(new[] { "share", "libz.so", "Notes.txt", "run.sh" }, names());
+				Assert.Equal(new[] { "share", "libz.so", "Notes.txt", "run me.sh" }, names());
 				click.Invoke(list, new object[] { new ColumnClickEventArgs(1) });
-				Assert.Equal(new[] { "share", "Notes.txt", "run.sh", "libz.so" }, names());
+				Assert.Equal(new[] { "share", "Notes.txt", "run me.sh", "libz.so" }, names());
 				click.Invoke(list, new object[] { new ColumnClickEventArgs(1) });
-				Assert.Equal(new[] { "libz.so", "run.sh", "Notes.txt", "share" }, names());
+				Assert.Equal(new[] { "libz.so", "run me.sh", "Notes.txt", "share" }, names());
 				click.Invoke(list, new object[] { new ColumnClickEventArgs(2) });
-				Assert.Equal(new[] { "share", "run.sh", "libz.so", "Notes.txt" }, names());
+				Assert.Equal(new[] { "share", "run me.sh", "libz.so", "Notes.txt" }, names());
+			}
+		}
+
+		[Fact]
+		public void DraggedFilesAreCopiedOutOfThePartition() {
+			string disk = makeDisk();
+
+			using (YAReGForm form = new YAReGForm()) {
+				openUsr(form);
+				foreach (ListViewItem item in listOf(form).Items) {
+					item.Selected = item.Text != "Notes.txt";
+				}
+
+				string[] paths = form.copySelectedFiles();
+
+				Assert.Equal(new[] { "libz.so", "run me.sh" }, paths.Select(Path.GetFileName));
+				foreach (string path in paths) {
+					Assert.Equal(Path.GetTempPath(), Path.GetDirectoryName(path) + "/");
+					Assert.Equal(File.ReadAllBytes(Path.Combine(disk, "1.9/usr", Path.GetFileName(path))), File.ReadAllBytes(path));
+				}
 			}
 		}
 
