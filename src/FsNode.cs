@@ -279,6 +279,8 @@ namespace YAReG {
 				rfstool.WaitForExit();
 			} catch(Exception e) {
 				MessageBox.Show("An exception occurred while calling rfstool to get directory data from directory \"" + name + "\": " + e.Message + "\nPlease inform the YAReG author about this problem. The arguments passed to rfstool are: " + args, "Error");
+			} finally {
+				rfstool.Close();
 			}
 			try {
 				// eliminate "." and ".."

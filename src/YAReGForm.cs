@@ -69,15 +69,16 @@ namespace YAReG
 		// adds a PartitionNode for each ReiserFS partition that "rfstool -l" lists
 		private void listPartitions() {
 			try {
-				Process rfstool = startRfstool("-l");
-				string line;
-				// "Drive 1, Partition 9, ReiserFS, Size:	1527484928	Bytes (1491684 K, 1457 M, 1 Gb)"
-				while ((line = rfstool.StandardOutput.ReadLine()) != null) {
-					if (Regex.IsMatch(line, @"^Drive\s\d+,\sPartition\s\d+,\sReiserFS,\sSize:\s\d+\sBytes")) {
-						dirTree.Nodes.Add(new PartitionNode(line, FsNode.From.RFSTOOL_PART));
+				using (Process rfstool = startRfstool("-l")) {
+					string line;
+					// "Drive 1, Partition 9, ReiserFS, Size:	1527484928	Bytes (1491684 K, 1457 M, 1 Gb)"
+					while ((line = rfstool.StandardOutput.ReadLine()) != null) {
+						if (Regex.IsMatch(line, @"^Drive\s\d+,\sPartition\s\d+,\sReiserFS,\sSize:\s\d+\sBytes")) {
+							dirTree.Nodes.Add(new PartitionNode(line, FsNode.From.RFSTOOL_PART));
+						}
 					}
+					rfstool.WaitForExit();
 				}
-				rfstool.WaitForExit();
 			} catch(Exception e) {
 				MessageBox.Show("An exception occurred while calling rfstool to list the partitions: " + e.Message, "Error");
 			}
@@ -138,7 +139,9 @@ namespace YAReG
 				}
 				string target = Path.Combine(Path.GetTempPath(), node.Name);
 				// Example: -p1.9 "/etc/fstab" "/tmp/fstab"
-				startRfstool("-p" + node.Partition.PartID + " " + FsNode.quoteArgument(node.Path + "/" + node.Name) + " " + FsNode.quoteArgument(target)).WaitForExit();
+				using (Process rfstool = startRfstool("-p" + node.Partition.PartID + " " + FsNode.quoteArgument(node.Path + "/" + node.Name) + " " + FsNode.quoteArgument(target))) {
+					rfstool.WaitForExit();
+				}
 				paths.Add(target);
 			}
 			return (string[])paths.ToArray(typeof(string));
