@@ -150,8 +150,7 @@ namespace YAReG {
 		/// defaults.
 		/// </summary>
 		public FsNode(string line, From source, PartitionNode part, string path) {
-			From test = source;
-			switch (test) {
+			switch (source) {
 				case From.RFSTOOL_FILE :
 					// get filesize, name, datetime from line
 				{
@@ -261,8 +260,7 @@ namespace YAReG {
 					// if not using force option...
 					// only parse, if it starts with d or -, therefore it is a filesystem entry.
 					if (Regex.IsMatch(line, @"^[d-][r-].*")) {
-						string clean = line;
-						FsNode temp = new FsNode(clean, From.RFSTOOL_FILE, Partition, name);
+						FsNode temp = new FsNode(line, From.RFSTOOL_FILE, Partition, name);
 					
 						// Subdirectories go into the tree and everything else into files, which
 						// the list view shows.
@@ -331,8 +329,7 @@ namespace YAReG {
 			int hour	= int.Parse(dateString.Substring(7, 2));
 			int minute	= int.Parse(dateString.Substring(10, 2));
 			int second	= int.Parse(dateString.Substring(13, 2));
-			DateTime dt = new DateTime(year, month, day, hour, minute, second);
-			return dt;
+			return new DateTime(year, month, day, hour, minute, second);
 		}
 	
 		private int monthToInt(string shortMonth) {

@@ -40,8 +40,7 @@ namespace YAReG
 			attributes	= "";
 			nodeType	= fsType.PARTITION;
 		
-			From test = source;
-			switch (test) {
+			switch (source) {
 				case From.RFSTOOL_PART : {
 						// "Drive 1, Partition 9, ReiserFS, Size:	1527484928	Bytes (1491684 K, 1457 M, 1 Gb)"
 						// --> drive1part9
