@@ -175,9 +175,8 @@ namespace YAReG {
 						sizeString	= buildSizeString(Size);
 					}
 					else {
-						// Index 2 is the DIRECTORY_OPEN icon, so the folder appears open when
-						// selected.
-						SelectedImageIndex = 2;
+						// the folder appears open when selected
+						SelectedImageIndex = (int)fsType.DIRECTORY_OPEN;
 						// this is a bit ugly... but the new virtual dir and part lists broke the older, cleaner implementation
 						Nodes.Add(CreateDummy());
 						// Directories carry size -1 and an empty size string.
