@@ -229,19 +229,19 @@ namespace YAReG {
 
 			// also, why does it add "/" in front of directory name?
 			// The effect is that we won't ever see the root if we open it
-			string name;
+			string dirPath;
 			// A partition lists its root with an empty path; a directory uses its parent path plus
 			// "/" plus its name.
 			if (nodeType == fsType.DIRECTORY) {
-				name = path + "/" + this.name;
-			} else { name=""; }
+				dirPath = path + "/" + this.name;
+			} else { dirPath=""; }
 
 			Process rfstool			= new Process();
 			rfstool.StartInfo.UseShellExecute			= false;
 			rfstool.StartInfo.RedirectStandardOutput	= true;
 			rfstool.StartInfo.FileName					= YAReGForm.RFSTOOL;
-			// Example: PartID "1.9" and name "/etc" give: -p1.9 "/etc".
-			string args									= "-p" + this.Partition.PartID + " " + quoteArgument(name);
+			// Example: PartID "1.9" and path "/etc" give: -p1.9 "/etc".
+			string args									= "-p" + this.Partition.PartID + " " + quoteArgument(dirPath);
 			rfstool.StartInfo.Arguments					= args;
 			rfstool.StartInfo.CreateNoWindow			= true;
 
@@ -259,7 +259,7 @@ namespace YAReG {
 					// if not using force option...
 					// only parse, if it starts with d or -, therefore it is a filesystem entry.
 					if (Regex.IsMatch(line, @"^[d-][r-].*")) {
-						FsNode temp = new FsNode(line, From.RFSTOOL_FILE, Partition, name);
+						FsNode temp = new FsNode(line, From.RFSTOOL_FILE, Partition, dirPath);
 					
 						// Subdirectories go into the tree and everything else into files, which
 						// the list view shows.
@@ -275,7 +275,7 @@ namespace YAReG {
 				// block the tool.
 				rfstool.WaitForExit();
 			} catch(Exception e) {
-				MessageBox.Show("An exception occurred while calling rfstool to get directory data from directory \"" + name + "\": " + e.Message + "\nPlease inform the YAReG author about this problem. The arguments passed to rfstool are: " + args, "Error");
+				MessageBox.Show("An exception occurred while calling rfstool to get directory data from directory \"" + dirPath + "\": " + e.Message + "\nPlease inform the YAReG author about this problem. The arguments passed to rfstool are: " + args, "Error");
 			} finally {
 				rfstool.Close();
 			}
