@@ -43,7 +43,7 @@ namespace YAReG
 			FsListItem secondLvItem	= (FsListItem)secondItem;
 			// Descending only negates the final result, so directories are listed last in
 			// descending name, date or attribute order.
-			bool		invert		= (order == SortOrder.Descending) ? true : false;
+			bool		invert		= order == SortOrder.Descending;
 
 			switch (columnToSort) {
 				case 0 :
@@ -89,7 +89,7 @@ namespace YAReG
 			
 			// The sign of the difference is taken directly, so the long subtraction is never
 			// narrowed to int; directories have size -1 and therefore come before files of size 0.
-			int result = Math.Sign(first.Node.Size - second.Node.Size);
+			int result = Math.Sign(firstSize - secondSize);
 
 			if (result == 0) {
 				// Equal sizes fall back to the name so that the order stays stable between sorts.

@@ -20,7 +20,7 @@ namespace YAReG
 			// The icon index is the fsType value, so the image list must follow the enum order.
 			this.ImageIndex = (int)node.NodeType;
 			this.SubItems.Add(node.SizeString);
-			this.SubItems.Add(node.Date.ToString());
+			this.SubItems.Add(node.Date);
 			this.SubItems.Add(node.Attributes);
 			this.node = node;
 		}
